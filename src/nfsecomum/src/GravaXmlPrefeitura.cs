@@ -78,7 +78,7 @@ namespace nfsecomum
                 }
             }
 
-            string piArc = piDirDestino + @"\" + psCnpj + "_" + psNumeroNota + ".xml";
+            string piArc = Path.Combine(piDirDestino, psCnpj + "_" + psNumeroNota + ".xml");
             try
             {
                 StreamWriter arquivo = new StreamWriter(piArc);
