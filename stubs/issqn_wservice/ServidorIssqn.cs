@@ -31,6 +31,8 @@ namespace issqn_wservice
             { "nfedescricaoservicos", "txt" }, { "nfenumerorps", "ctr" }, { "emitentecnpj", "usr" },
             { "nfeobservacoes", "obs" }
         };
+        // Namespace dos tipos SOAP nos proxies do plug-in (WebServiceBinding): só um nome, nada é chamado nele.
+        private const string NamespaceTipos = "http://203.0.113.10/issqn/wservice/";
         private static readonly string[] obrigatorios = { "ctr", "dat", "item1", "val", "txt" };
 
         private readonly HttpListener ouvinte = new HttpListener();
@@ -105,7 +107,7 @@ namespace issqn_wservice
                 item.Append("<" + par.Key + " xsi:type=\"xsd:string\">" + SecurityElement.Escape(par.Value) + "</" + par.Key + ">");
             string xml = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
                 "<soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\"" +
-                " xmlns:SOAP-ENC=\"http://schemas.xmlsoap.org/soap/encoding/\" xmlns:tns=\"http://203.0.113.10/issqn/wservice/" + servico + "\">" +
+                " xmlns:SOAP-ENC=\"http://schemas.xmlsoap.org/soap/encoding/\" xmlns:tns=\"" + NamespaceTipos + servico + "\">" +
                 "<soap:Body><" + metodo.LocalName + "Response><return xsi:type=\"SOAP-ENC:Array\" SOAP-ENC:arrayType=\"tns:" + metodo.LocalName + "[1]\">" +
                 "<item xsi:type=\"tns:" + metodo.LocalName + "\">" + item + "</item></return></" + metodo.LocalName + "Response></soap:Body></soap:Envelope>";
             byte[] corpo = Encoding.UTF8.GetBytes(xml);
