@@ -234,6 +234,7 @@ namespace plugins
                                             (Int64.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero)).ToString()
                                           );
                 System.Net.ServicePointManager.Expect100Continue = false;
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
                 try
                 {
 
