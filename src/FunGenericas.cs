@@ -439,7 +439,7 @@ namespace Funcoes
                                 data + "</DataEmissao><Status>1</Status></Rps><Competencia>" +
                                 competencia + "</Competencia><Servico><Valores><ValorServicos>" + valorServicos + "</ValorServicos></Valores>" +
                                 "<IssRetido>2</IssRetido>" +
-                                "<ItemListaServico>" + itemListaServico + "</ItemListaServico><Discriminacao>" + discriminacaoRps + "</Discriminacao>" +
+                                "<ItemListaServico>" + itemListaServico + "</ItemListaServico><Discriminacao>" + System.Security.SecurityElement.Escape(discriminacaoRps) + "</Discriminacao>" +
                                 "<CodigoMunicipio>" + codigoMunicipio + "</CodigoMunicipio><ExigibilidadeISS>2</ExigibilidadeISS></Servico><Prestador />";
             if (xlmNodeOptanteSimplesNacional != null && xlmNodeOptanteSimplesNacional.Count > 0)
                 compNfse = compNfse + "<OptanteSimplesNacional>" + xlmNodeOptanteSimplesNacional[0].InnerText + "</OptanteSimplesNacional>";

@@ -35,6 +35,10 @@ namespace tests
             Assert.False(GravaXmlPrefeitura.GravaXmlPrefeituraConsulta(Pedidos.Cnpj, "77", ""));
             Assert.False(GravaXmlPrefeitura.GravaXmlPrefeituraConsulta("99888777000166", "78", "<x/>"));
             Assert.False(File.Exists(Path.Combine("xml_consulta", "99888777000166_78.xml")));
+
+            // O arquivo não pode ser escrito: aqui o seu nome já é uma pasta.
+            Directory.CreateDirectory(Path.Combine("xml_consulta", Pedidos.Cnpj + "_79.xml"));
+            Assert.False(GravaXmlPrefeitura.GravaXmlPrefeituraConsulta(Pedidos.Cnpj, "79", "<x/>"));
         }
 
         [Fact]
@@ -70,6 +74,11 @@ namespace tests
             Assert.Contains("<OrgaoGerador><CodigoMunicipio>3550308</CodigoMunicipio><Uf>SP</Uf></OrgaoGerador>", semPrefixo);
 
             Assert.Contains("<InfNfse><Numero>202600000000123</Numero>", FunGenericas.MontaCompNfse(RespostaPrefeitura, "99888777000166"));
+
+            // A discriminação do serviço volta como texto do XML, com & e < escapados.
+            string comE = FunGenericas.MontaCompNfse(RespostaPrefeitura.Replace(">Suporte<", ">Suporte &amp; rede &lt;TI&gt;<"), Pedidos.Cnpj);
+            new System.Xml.XmlDocument().LoadXml(comE);
+            Assert.Contains("<Discriminacao>Suporte &amp; rede &lt;TI&gt;</Discriminacao>", comE);
         }
 
         [Fact]

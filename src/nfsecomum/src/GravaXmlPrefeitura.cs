@@ -88,6 +88,7 @@ namespace nfsecomum
             catch (Exception ex)
             {
                 Log.WriteLine("Erro na gravacao do XML da Prefeitura! Arquivo: \"" + piArc + "\"  -  " + ex.Message);
+                return false;
             }
             Log.WriteLine("XML da prefeitura salvo com sucesso: " + piArc);
             return true;
