@@ -162,35 +162,35 @@ namespace plugins
                 if (servico.Valores.ValorInss > 0)
                 {
                     inss_vlc = vlrServicos.ToString("########0.00").Replace(",", ".");
-                    Decimal inss_alqd = (Decimal)servico.Valores.ValorInss * (Decimal)100 / (Decimal)vlrServicos;
+                    Decimal inss_alqd = servico.Valores.ValorInss * 100 / vlrServicos;
                     inss_alq = inss_alqd.ToString("########0.00").Replace(",", ".");
                     inss_val = servico.Valores.ValorInss.ToString("########0.00").Replace(",", ".");
                 }
                 if (servico.Valores.ValorIr > 0)
                 {
                     irrf_vlc = vlrServicos.ToString("########0.00").Replace(",", ".");
-                    Decimal irrf_alqd = (Decimal)servico.Valores.ValorIr * (Decimal)100 / (Decimal)vlrServicos;
+                    Decimal irrf_alqd = servico.Valores.ValorIr * 100 / vlrServicos;
                     irrf_alq = irrf_alqd.ToString("########0.00").Replace(",", ".");
                     irrf_val = servico.Valores.ValorIr.ToString("########0.00").Replace(",", ".");
                 }
                 if (servico.Valores.ValorCsll > 0)
                 {
                     csll_vlc = vlrServicos.ToString("########0.00").Replace(",", ".");
-                    Decimal csll_alqd = (Decimal)servico.Valores.ValorCsll * (Decimal)100 / (Decimal)vlrServicos;
+                    Decimal csll_alqd = servico.Valores.ValorCsll * 100 / vlrServicos;
                     csll_alq = csll_alqd.ToString("########0.00").Replace(",", ".");
                     csll_val = servico.Valores.ValorCsll.ToString("########0.00").Replace(",", ".");
                 }
                 if (servico.Valores.ValorPis > 0)
                 {
                     pis_vlc = vlrServicos.ToString("########0.00").Replace(",", ".");
-                    Decimal pis_alqd = (Decimal)servico.Valores.ValorPis * (Decimal)100 / (Decimal)vlrServicos;
+                    Decimal pis_alqd = servico.Valores.ValorPis * 100 / vlrServicos;
                     pis_alq = pis_alqd.ToString("########0.00").Replace(",", ".");
                     pis_val = servico.Valores.ValorPis.ToString("########0.00").Replace(",", ".");
                 }
                 if (servico.Valores.ValorCofins > 0)
                 {
                     cofins_vlc = vlrServicos.ToString("########0.00").Replace(",", ".");
-                    Decimal cofins_alqd = (Decimal)servico.Valores.ValorCofins * (Decimal)100 / (Decimal)vlrServicos;
+                    Decimal cofins_alqd = servico.Valores.ValorCofins * 100 / vlrServicos;
                     cofins_alq = cofins_alqd.ToString("########0.00").Replace(",", ".");
                     cofins_val = servico.Valores.ValorCofins.ToString("########0.00").Replace(",", ".");
                 }
@@ -535,7 +535,7 @@ namespace plugins
                     siaf += lReturncia[i].okk.ToString();
                 }
                 Log.WriteLine("RESPOSTA\r\n"
-                                        + "nota: " + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero.Substring(5).ToString()
+                                        + "nota: " + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero.Substring(5)
                                         + "\r\nnfecontrole: " + nfecontrole
                                         + "\r\nlink: " + siaf);
                 if (siaf.Contains("www."))
