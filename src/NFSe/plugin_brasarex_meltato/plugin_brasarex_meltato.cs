@@ -51,13 +51,13 @@ namespace plugins
             nfse_hom_envio_brasarex_meltato.webservice ws_hom = new nfse_hom_envio_brasarex_meltato.webservice();
             ws_hom.Url = url + "wsnfe_teste_homologacao.php";
 
-            string usr = "";
+            string usuario = "";
             string pass = "";
             if (envio.Ambiente.Equals("p"))
             {
-                usr = envio.Credenciais.Usuario;
+                usuario = envio.Credenciais.Usuario;
                 pass = envio.Credenciais.Senha;
-                if (usr.Trim() == "" || pass.Trim() == "") { Log.WriteLine("ERRO: Credenciais não informadas: Usuario e Senha"); }
+                if (usuario.Trim() == "" || pass.Trim() == "") { Log.WriteLine("ERRO: Credenciais não informadas: Usuario e Senha"); }
             }
 
             tcDadosTomador tomador = null;
@@ -67,7 +67,7 @@ namespace plugins
             tcInfRps rps = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps;
             tcDadosServico servico = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Servico;
 
-            string usuario = IncluiMascaraCpfCnpj(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item);
+            string usr = IncluiMascaraCpfCnpj(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Prestador.CpfCnpj.Item);
 
             string cnpj = "";
             string razao = "";
@@ -226,7 +226,7 @@ namespace plugins
                     else { Log.WriteLine("ERRO: cnpj da prefeitura não informado na Chave do Configurador para preencher tag >prf>"); }
                 }
 
-                Log.WriteLine("Dados de Envio - usuario: " + usr + "; pass: ***; prf: " + prf + "; usr: " + usuario + "; ctr: " + ctr);
+                Log.WriteLine("Dados de Envio - usuario: " + usuario + "; pass: ***; prf: " + prf + "; usr: " + usr + "; ctr: " + ctr);
 
                 string arq = montaChaveArq(
                                             envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item,
@@ -240,7 +240,7 @@ namespace plugins
 
                     if (envio.Ambiente.Equals("p"))
                     {
-                        nfse_envio_brasarex_meltato.EnvNfe[] lReturn = ws.EnvNfe(usr, pass, prf, usuario, ctr, cnpj, razao, inscr, inscrmun,
+                        nfse_envio_brasarex_meltato.EnvNfe[] lReturn = ws.EnvNfe(usuario, pass, prf, usr, ctr, cnpj, razao, inscr, inscrmun,
                                     endereco, numero, complemento, bairro, cidade, estado, cep, telefone, email, data_emissao,
                                         "", "", "", "", "", "", "", "", "",
                                         "", "", "", "", "", "", "", "", "",
@@ -267,7 +267,7 @@ namespace plugins
                     }
                     else
                     {
-                        nfse_hom_envio_brasarex_meltato.EnvNfe[] lReturn = ws_hom.EnvNfe(prf, usuario, ctr, cnpj, razao, inscr, inscrmun,
+                        nfse_hom_envio_brasarex_meltato.EnvNfe[] lReturn = ws_hom.EnvNfe(prf, usr, ctr, cnpj, razao, inscr, inscrmun,
                                     endereco, numero, complemento, bairro, cidade, estado, cep, telefone, email, data_emissao,
                                         "", "", "", "", "", "", "", "", "",
                                         "", "", "", "", "", "", "", "", "",
@@ -299,8 +299,7 @@ namespace plugins
 
                 if (!Directory.Exists("lotes")) Directory.CreateDirectory("lotes");
                 DateTime dt = DateTime.Now;
-                string chave = arq;
-                StreamWriter sw = new StreamWriter(CaminhoLote(chave));
+                StreamWriter sw = new StreamWriter(CaminhoLote(arq));
                 sw.WriteLine(Int64.Parse(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero));
                 sw.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Serie);
                 sw.WriteLine(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss"));
@@ -308,7 +307,7 @@ namespace plugins
                 sw.WriteLine(arq);
                 sw.WriteLine(prf);
                 sw.Close();
-                Log.WriteLine("chave: " + chave);
+                Log.WriteLine("chave: " + arq);
             }
         }
 
@@ -436,8 +435,8 @@ namespace plugins
             }
             else
             {
-                string chavear = montaChaveArq(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero);
-                StreamReader arqchave = new StreamReader(CaminhoLote(chavear));
+                string chaveArq = montaChaveArq(envio.ConsultarNfseRpsEnvio.Prestador.CpfCnpj.Item, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Serie, envio.ConsultarNfseRpsEnvio.IdentificacaoRps.Numero);
+                StreamReader arqchave = new StreamReader(CaminhoLote(chaveArq));
                 string nota = arqchave.ReadLine();
                 string serie = arqchave.ReadLine();
                 string dh_pro = arqchave.ReadLine();
@@ -471,8 +470,8 @@ namespace plugins
             }
             else
             {
-                string chavear = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item + "." + (Int64.Parse(envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial.Substring(5))).ToString();
-                StreamReader arqchave = new StreamReader(CaminhoLote(chavear));
+                string chaveArq = envio.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item + "." + (Int64.Parse(envio.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial.Substring(5))).ToString();
+                StreamReader arqchave = new StreamReader(CaminhoLote(chaveArq));
                 string nota = arqchave.ReadLine();
                 string lote = arqchave.ReadLine();
                 prf = arqchave.ReadLine();
@@ -508,8 +507,8 @@ namespace plugins
             }
             else
             {
-                string chavear = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item + "." + (Int64.Parse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero.Substring(5)).ToString());
-                StreamReader arqchave = new StreamReader(CaminhoLote(chavear));
+                string chaveArq = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item + "." + (Int64.Parse(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero.Substring(5)).ToString());
+                StreamReader arqchave = new StreamReader(CaminhoLote(chaveArq));
                 string nota = arqchave.ReadLine();
                 string lote = arqchave.ReadLine();
                 prf = arqchave.ReadLine();
@@ -527,24 +526,24 @@ namespace plugins
 
                 Log.WriteLine("Dados Cancelamento - usuario: " + usuario + "; pass: ***; prf: " + prf + "; usr: " + usr + "; ctr: " + ctr + "; tipo: " + tipo);
 
-                nfse_cancela_brasarex_meltato.CancelaNfe[] lReturncia = ws.CancelaNfe(usuario, pass, prf, usr, ctr, tipo, motivo);
+                nfse_cancela_brasarex_meltato.CancelaNfe[] lReturnCancela = ws.CancelaNfe(usuario, pass, prf, usr, ctr, tipo, motivo);
 
-                string siaf = "";
-                for (int i = 0; i < lReturncia.Length; i++)
+                string resp = "";
+                for (int i = 0; i < lReturnCancela.Length; i++)
                 {
-                    siaf += lReturncia[i].okk.ToString();
+                    resp += lReturnCancela[i].okk.ToString();
                 }
                 Log.WriteLine("RESPOSTA\r\n"
                                         + "nota: " + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero.Substring(5)
                                         + "\r\nnfecontrole: " + nfecontrole
-                                        + "\r\nlink: " + siaf);
-                if (siaf.Contains("www."))
+                                        + "\r\nlink: " + resp);
+                if (resp.Contains("www."))
                 {
                     string sDataHora = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
                     resposta = "<CancelarNfseResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><RetCancelamento><NfseCancelamento versao=\"2.00\"><Confirmacao><Pedido><InfPedidoCancelamento Id=\"\"><IdentificacaoNfse><Numero>" + lote + "</Numero><CpfCnpj><Cnpj>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item + "</Cnpj></CpfCnpj><InscricaoMunicipal>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>" + sDataHora + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento></CancelarNfseResposta>";
                 }
-                else { resposta = "<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + siaf + "</Mensagem><Correcao>Verifcar erro retornado!</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>"; }
+                else { resposta = "<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>" + resp + "</Mensagem><Correcao>Verifcar erro retornado!</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>"; }
             }
         }
 
