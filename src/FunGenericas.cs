@@ -4,9 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.Xml;
-using SHA = System.Security.Cryptography;
 using System.IO;
-using System.Text;
 using nfsecomum;
 
 namespace Funcoes
@@ -14,7 +12,7 @@ namespace Funcoes
     public static class FunGenericas
     {
         /// <summary>
-        /// Verifica se através da tag do parâmetroem complements xml foi decidido o tratamento do numero da nota prefeitura
+        /// Verifica se através da tag do parâmetro em integrador_nfse.xml foi decidido o tratamento do numero da nota prefeitura
         /// </summary>
         /// <returns>true para nota com número completo ; false para padrão atual</returns>
         public static bool CarregaParamNumeroNotaPrefeitura(String cnpj)
@@ -245,11 +243,11 @@ namespace Funcoes
         /// <returns>String contendo apenas os dígitos da string parâmetro</returns>
         public static string SoNumero(string psValor)
         {
-            int iContador = 0;
+            int iDigito = 0;
             string sNumero = "";
             for (int i = 0; i < psValor.Length; i++)
             {
-                if (int.TryParse(psValor[i].ToString(), out iContador))
+                if (int.TryParse(psValor[i].ToString(), out iDigito))
                 {
                     sNumero = sNumero + psValor[i];
                 }
@@ -270,7 +268,7 @@ namespace Funcoes
 
             XmlNodeList vecIdentificacaoRps = xmlconsulta.GetElementsByTagName("IdentificacaoRps");
             XmlNodeList vecInfDeclaracao = xmlconsulta.GetElementsByTagName("InfDeclaracaoPrestacaoServico");
-            XmlNodeList vecPrecessaoServico = xmlconsulta.GetElementsByTagName("DataEmissaoRps");
+            XmlNodeList vecDataEmissaoRps = xmlconsulta.GetElementsByTagName("DataEmissaoRps");
 
             XmlNodeList xlmNodeCompetencia = xmlconsulta.GetElementsByTagName("Competencia", "*");
             XmlNodeList xlmNodeOptanteSimplesNacional = xmlconsulta.GetElementsByTagName("OptanteSimplesNacional", "*");
@@ -285,9 +283,9 @@ namespace Funcoes
                 data = vecInfDeclaracao[0].ChildNodes[1].InnerText;
             }
             else
-                if (vecPrecessaoServico != null && vecPrecessaoServico.Count > 0)
+                if (vecDataEmissaoRps != null && vecDataEmissaoRps.Count > 0)
                 {
-                    data = vecPrecessaoServico[0].InnerText;
+                    data = vecDataEmissaoRps[0].InnerText;
                 }
             if (data.Length < 12)
                 data += "T00:00:00";
@@ -339,7 +337,7 @@ namespace Funcoes
 
             XmlNodeList vecIdentificacaoRps = xmlconsulta.GetElementsByTagName("IdentificacaoRps");
             XmlNodeList vecInfDeclaracao = xmlconsulta.GetElementsByTagName("InfDeclaracaoPrestacaoServico");
-            XmlNodeList vecPrecessaoServico = xmlconsulta.GetElementsByTagName("DataEmissaoRps");
+            XmlNodeList vecDataEmissaoRps = xmlconsulta.GetElementsByTagName("DataEmissaoRps");
 
             XmlNodeList xlmNodeCompetencia = xmlconsulta.GetElementsByTagName("Competencia", "*");
             XmlNodeList xlmNodeOptanteSimplesNacional = xmlconsulta.GetElementsByTagName("OptanteSimplesNacional", "*");
@@ -350,8 +348,8 @@ namespace Funcoes
             XmlNodeList xlmNodeUf = xmlconsulta.GetElementsByTagName("Uf", "*");
             XmlNodeList xlmNodeItemListaServico = xmlconsulta.GetElementsByTagName("ItemListaServico", "*");
             XmlNodeList xlmNodeDiscriminacao = xmlconsulta.GetElementsByTagName("Discriminacao", "*");
-            XmlNodeList xlmNodeDiscriminacaoRazaoSocial = xmlconsulta.GetElementsByTagName("RazaoSocial", "*");  // guarda a razao social
-            XmlNodeList xlmNodeDiscriminacaoIdentificacaoPrestador = xmlconsulta.GetElementsByTagName("IdentificacaoPrestador", "*");  // guarda a identificacaoPrestador
+            XmlNodeList xlmNodeRazaoSocial = xmlconsulta.GetElementsByTagName("RazaoSocial", "*");  // guarda a razao social
+            XmlNodeList xlmNodeIdentificacaoPrestador = xmlconsulta.GetElementsByTagName("IdentificacaoPrestador", "*");  // guarda a identificacaoPrestador
 
             string numero = vecIdentificacaoRps[0].ChildNodes[0].InnerText;
             string serie = "xx";
@@ -362,7 +360,6 @@ namespace Funcoes
             catch { }
             string tipo = vecIdentificacaoRps[0].ChildNodes[2].InnerText;
 
-            string valor = "";
             string data = "";
             string competencia = "";
             string valorServicos = xlmNodeValorServicos[0].InnerText;
@@ -390,12 +387,12 @@ namespace Funcoes
                 data = vecInfDeclaracao[0].ChildNodes[1].InnerText;
             }
             else
-                if (vecPrecessaoServico != null && vecPrecessaoServico.Count > 0)
+                if (vecDataEmissaoRps != null && vecDataEmissaoRps.Count > 0)
                 {
-                    data = vecPrecessaoServico[0].InnerText;
+                    data = vecDataEmissaoRps[0].InnerText;
                 }
 
-            string optanteSimplesNacional = "2"; //adicionado pois de outra forma o configurador não registrava mais corretamente as notas emitidas.
+            string incentivoFiscal = "2"; //adicionado pois de outra forma o configurador não registrava mais corretamente as notas emitidas.
 
             XmlNodeList xlmConsultaData = xmlconsulta.GetElementsByTagName("DataEmissao", "*");
 
@@ -445,7 +442,7 @@ namespace Funcoes
                 compNfse = compNfse + "<OptanteSimplesNacional>" + xlmNodeOptanteSimplesNacional[0].InnerText + "</OptanteSimplesNacional>";
             //valor fixo , conforme solicitado pela prefeitura para correcao do problema exibido.
 
-            compNfse = compNfse + "<IncentivoFiscal>" + optanteSimplesNacional + "</IncentivoFiscal>";
+            compNfse = compNfse + "<IncentivoFiscal>" + incentivoFiscal + "</IncentivoFiscal>";
 
             compNfse += "</InfDeclaracaoPrestacaoServico>" +
                         "</DeclaracaoPrestacaoServico>" +
@@ -478,13 +475,13 @@ namespace Funcoes
         /// <returns>Número da nota</returns>
         public static string retornaNumeroNfse(string numeroNfse)
         {
-            int quantidadeCaracteres = 0;
+            int numero = 0;
             if (numeroNfse.Trim().Length > 11)
                 numeroNfse = long.Parse(numeroNfse.Substring(4)).ToString();
 
             if ((numeroNfse != null) && (numeroNfse != "") )
-                quantidadeCaracteres = int.Parse(numeroNfse);
-            return quantidadeCaracteres.ToString();
+                numero = int.Parse(numeroNfse);
+            return numero.ToString();
         }
 
 
@@ -515,12 +512,11 @@ namespace Funcoes
         /// <returns> string sem quebra de linha</returns>
         public static string retiraQuebraLinha(string str)
         {
-            string STR = str;
-            string[] tmpVet = STR.Split('\n');
-            string VetRetorno = "";
+            string[] tmpVet = str.Split('\n');
+            string retorno = "";
             foreach (string tmpStr in tmpVet)
-                VetRetorno += tmpStr + " ";
-            return VetRetorno;
+                retorno += tmpStr + " ";
+            return retorno;
         }
 
         /// <summary>
@@ -533,8 +529,7 @@ namespace Funcoes
             // se o texto para descriptografar nao for vazio
             if (texto != null && !texto.Equals(""))
             {
-                string desc = FunGenericas.CriptografaAES.Descifra_Mensagem(chave, texto.Trim());
-                texto = desc;
+                texto = FunGenericas.CriptografaAES.Descifra_Mensagem(chave, texto.Trim());
             }
         }
 
@@ -670,8 +665,7 @@ namespace Funcoes
                         csDecrypt.FlushFinalBlock();
 
                         UTF8Encoding encoder = new UTF8Encoding();
-                        string s = encoder.GetString(msDecrypt.ToArray());
-                        return s;
+                        return encoder.GetString(msDecrypt.ToArray());
                     }
                     else
                     {
