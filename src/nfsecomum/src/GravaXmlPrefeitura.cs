@@ -16,8 +16,8 @@ namespace nfsecomum
         /// Grava o XML (string) recebido da Prefeitura
         /// </summary>
         /// <param name="psCnpj">CNPJ do empreendimentos. Será o nome do arquivo.</param>
-        /// <param name="psNumeroNota">Número da Nota do. Será concatenado ao nome do arquivo.</param>
-        /// <param name="psXml">XML que a Prefeitura messoa.</param>
+        /// <param name="psNumeroNota">Número da Nota. Será concatenado ao nome do arquivo.</param>
+        /// <param name="psXml">XML que a Prefeitura retornou.</param>
         /// <returns>TRUE se foi gravado. FALSE se não foi gravado.</returns>
         public static bool GravaXmlPrefeituraConsulta(string psCnpj, string psNumeroNota, string psXml)
         {
@@ -33,8 +33,8 @@ namespace nfsecomum
         /// Grava o XML (string) recebido da Prefeitura
         /// </summary>
         /// <param name="psCnpj">CNPJ do empreendimentos. Será o nome do arquivo.</param>
-        /// <param name="psNumeroNota">Número da Nota do. Será concatenado ao nome do arquivo.</param>
-        /// <param name="psXml">XML que a Prefeitura messoa.</param>
+        /// <param name="psNumeroNota">Número da Nota. Será concatenado ao nome do arquivo.</param>
+        /// <param name="psXml">XML que a Prefeitura retornou.</param>
         /// <returns>TRUE se foi gravado. FALSE se não foi gravado.</returns>
         private static bool GravaXmlPrefeituraDir(string psCnpj, string psNumeroNota, string psXml, string psTag)
         {
@@ -47,7 +47,7 @@ namespace nfsecomum
                 return false;
             }
 
-            //Recupera nome do diretorio onde serão gravados os logs de entrada
+            //Recupera nome do diretorio onde será gravado o XML da prefeitura
             string piDirDestino = "";
 
             try
