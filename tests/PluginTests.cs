@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using nfsetipos;
@@ -79,6 +80,8 @@ namespace tests
         [Fact]
         public void EnviarLoteRpsOptanteComIssRetidoNoMunicipioDoPrestadorSemChaveConfigurador()
         {
+            // Um envio anterior no mesmo plug-in, com a chave do configurador, não passa a sua prf a este.
+            Envia(Pedidos.Envio("p", Pedidos.NovoRps()));
             string rps = Pedidos.NovoRps();
             BeltaroEnviarLoteRpsEnvio envio = Pedidos.Envio("p", rps);
             tcInfDeclaracaoPrestacaoServico declaracao = envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico;
@@ -101,6 +104,24 @@ namespace tests
             Assert.Equal("01.07", nota["iteser1"]);
             Assert.Equal("5.00", nota["alqser1"]);
             Assert.Equal("850.00", nota["valser1"]);
+        }
+
+        [Fact]
+        public void EnviarLoteRpsSemComplementosOuSemEnderecoDoTomador()
+        {
+            BeltaroEnviarLoteRpsEnvio semComplementoRps = Pedidos.Envio("p", Pedidos.NovoRps());
+            semComplementoRps.ComplementoRps = null;
+            BeltaroEnviarLoteRpsEnvio semComplementoLote = Pedidos.Envio("p", Pedidos.NovoRps());
+            semComplementoLote.ComplementoLote = null;
+            BeltaroEnviarLoteRpsEnvio semEndereco = Pedidos.Envio("p", Pedidos.NovoRps());
+            semEndereco.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Tomador.Endereco = null;
+
+            // Sem o nome do município do tomador, ou sem o do prestador para comparar, o serviço recebe o código 0000.
+            foreach (BeltaroEnviarLoteRpsEnvio envio in new[] { semComplementoRps, semComplementoLote, semEndereco })
+            {
+                Assert.Contains("<Protocolo>", Envia(envio));
+                Assert.Equal("0000", Nota(envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.IdentificacaoRps.Numero)["loc"]);
+            }
         }
 
         [Fact]
@@ -134,6 +155,20 @@ namespace tests
 
             Assert.StartsWith("<ConsultarLoteRpsResposta", resposta);
             Assert.Contains("<Codigo>E99</Codigo><Mensagem>Usuario ou senha invalidos</Mensagem>", resposta);
+        }
+
+        [Fact]
+        public void EnviarLoteRpsSincronoEsperaOIntervaloEntreAsTentativas()
+        {
+            // Em homologação o envio é aceito, mas não há consulta: as três tentativas ficam sem número.
+            // O primeiro envio prepara o proxy; no segundo contam as esperas: 1 s antes da consulta e o intervalo entre as tentativas.
+            Envia(Pedidos.Envio("h", Pedidos.NovoRps()));
+            string resposta = "";
+            Stopwatch relogio = Stopwatch.StartNew();
+            plugin.BeltaroEnviarLoteRpsSincrono(Pedidos.Envio("h", Pedidos.NovoRps()), Url, null, 3, 500, ref resposta);
+
+            Assert.Contains("<Mensagem>Não existe consulta em Homologação</Mensagem>", resposta);
+            Assert.True(relogio.ElapsedMilliseconds >= 1000 + 500, relogio.ElapsedMilliseconds + " ms");
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace plugins
             {
                 cnpj = IncluiMascaraCpfCnpj(tomador.IdentificacaoTomador.CpfCnpj.Item);
                 razao = tomador.RazaoSocial;
-                inscr = TestaVazio(envio.ComplementoRps[0].InscricaoEstadualTomador);
+                if ((envio.ComplementoRps != null) && (envio.ComplementoRps.Length > 0)) inscr = TestaVazio(envio.ComplementoRps[0].InscricaoEstadualTomador);
                 if ((envio.ComplementoRps != null) && (envio.ComplementoRps.Length > 0)) inscr = envio.ComplementoRps[0].InscricaoEstadualTomador;
                 inscrmun = TestaVazio(tomador.IdentificacaoTomador.InscricaoMunicipal);
             }
@@ -125,9 +125,9 @@ namespace plugins
 
                 string valor = vlrServicos.ToString("########0.00").Replace(",", ".");
                 string municipio = "0000";
-                if (servico.CodigoMunicipio != envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio)
+                if ((envio.ComplementoLote != null) && (servico.CodigoMunicipio != envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio))
                 {
-                    municipio = Municipio.Pesquisa(envio.ComplementoRps[0].NomeMunicipioTomador.Trim().ToUpper(), tomador.Endereco.Uf);
+                    municipio = Municipio.Pesquisa(cidade.Trim().ToUpper(), estado);
                 }
                 string issretido = (servico.IssRetido == 1) ? "SIM" : "NAO";
 
@@ -207,6 +207,7 @@ namespace plugins
                     valorSN = valor;
                 }
 
+                prf = null;
                 if (envio.ComplementoLote != null)
                 {
                     for (int i = 0; i < envio.ComplementoLote.Complemento.Length; i++)
@@ -349,6 +350,7 @@ namespace plugins
                         Log.WriteLine("resposta.Numero: " + resposta);
                         i = tentativas;
                     }
+                    else if (i + 1 < tentativas) System.Threading.Thread.Sleep(intervalo);
 
                 }
 
