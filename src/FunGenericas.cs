@@ -167,7 +167,7 @@ namespace Funcoes
                     }
                 }
             }
-            catch (Exception ex)
+            catch (FileNotFoundException)
             {
                 Log.WriteLine("Arquivo de complementos não encontrado!");
                 valor = "";
@@ -475,12 +475,12 @@ namespace Funcoes
         /// <returns>Número da nota</returns>
         public static string retornaNumeroNfse(string numeroNfse)
         {
-            int numero = 0;
+            long numero = 0;
             if (numeroNfse.Trim().Length > 11)
                 numeroNfse = long.Parse(numeroNfse.Substring(4)).ToString();
 
             if ((numeroNfse != null) && (numeroNfse != "") )
-                numero = int.Parse(numeroNfse);
+                numero = long.Parse(numeroNfse);
             return numero.ToString();
         }
 
@@ -636,6 +636,7 @@ namespace Funcoes
                 catch (Exception ex)
                 {
                     nfsecomum.Log.WriteLine("Erro ao criptografar:" + ex);
+                    throw;
                 }
                 return "";
             }
@@ -677,10 +678,8 @@ namespace Funcoes
                 {
 
                     nfsecomum.Log.WriteLine("Erro ao descriptografar (" + texto + "):" + ex);
-
+                    throw;
                 }
-
-                return "";
             }
         }
 

@@ -51,6 +51,8 @@ namespace tests
             Assert.True(FunGenericas.CarregaParamNumeroNotaPrefeitura("99888777000166"));
             Assert.Equal("0107", FunGenericas.BuscaComplementosConfigurador(Pedidos.Cnpj, "codigotributacao"));
             Assert.Equal("", FunGenericas.BuscaComplementosConfigurador("99888777000166", "CodigoTributacao"));
+            // Um complemento sem nome nem valor no arquivo é erro, não um parâmetro ausente.
+            Assert.ThrowsAny<System.Exception>(() => FunGenericas.BuscaComplementosConfigurador("55444333000122", "CodigoTributacao"));
 
             BeltaroEnviarLoteRpsEnvio envio = Pedidos.Envio("p", "1001");
             Assert.Equal("46.395.000/0001-39", FunGenericas.BuscaChaveConfigurador(envio));
@@ -88,7 +90,13 @@ namespace tests
             string texto = "senha do prestador";
             FunGenericas.Crip(chave, ref texto);
             Assert.NotEqual("senha do prestador", texto);
+            string cifrado = texto;
             FunGenericas.Descrip(chave, ref texto);
+            Assert.Equal("senha do prestador", texto);
+
+            // Chave errada ou inválida: o erro chega a quem chama e o texto fica como estava.
+            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => FunGenericas.Descrip("ZmVkY2JhOTg3NjU0MzIxMA==", ref cifrado));
+            Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => FunGenericas.Crip("MTIz", ref texto));
             Assert.Equal("senha do prestador", texto);
         }
 
@@ -97,6 +105,7 @@ namespace tests
         {
             Assert.Equal("123", FunGenericas.retornaNumeroNfse("202600000000123"));
             Assert.Equal("45", FunGenericas.retornaNumeroNfse("0045"));
+            Assert.Equal("4000000000", FunGenericas.VerificaNumeroNfseParam(Pedidos.Cnpj, "4000000000"));
             Assert.Equal("123", FunGenericas.VerificaNumeroNfseParam(Pedidos.Cnpj, "202600000000123"));
             Assert.Equal("202600000000123", FunGenericas.VerificaNumeroNfseParam("99888777000166", "202600000000123"));
             Assert.Equal(0.72m, FunGenericas.calculaAliquota(900m, 6.5m));

@@ -81,9 +81,10 @@ namespace nfsecomum
             string piArc = Path.Combine(piDirDestino, psCnpj + "_" + psNumeroNota + ".xml");
             try
             {
-                StreamWriter arquivo = new StreamWriter(piArc);
-                arquivo.Write(psXml);
-                arquivo.Close();
+                using (StreamWriter arquivo = new StreamWriter(piArc))
+                {
+                    arquivo.Write(psXml);
+                }
             }
             catch (Exception ex)
             {
